@@ -46,12 +46,17 @@ namespace PrideTix
                     "ZALTEZA_Power_Slot_Remove_" + Guid.NewGuid().ToString("N") + ".cmd"
                 );
 
-                // The script runs after this process exits: the two-second wait lets the
-                // uninstaller release its own files, and the final line deletes the script itself.
+                // The script runs after this process exits: it waits in two-second steps until the
+                // uninstaller has ended and released its own files, and the final line deletes the
+                // script itself. The UTF-8 code page lets cmd read a non-ASCII path as written.
                 // A percent sign in the path is doubled so cmd does not expand it as a variable.
+                int processId = Process.GetCurrentProcess().Id;
                 string script =
                     "@echo off\n" +
+                    "chcp 65001 >nul\n" +
+                    ":wait\n" +
                     "timeout /t 2 /nobreak >nul\n" +
+                    "tasklist /fi \"PID eq " + processId + "\" | find \"" + processId + "\" >nul && goto wait\n" +
                     "taskkill /f /im \"ZALTEZA_Power_Slot.exe\" >nul 2>nul\n" +
                     "cd /d \"%TEMP%\"\n" +
                     "rmdir /s /q \"" + installDirectory.Replace("%", "%%") + "\"\n" +

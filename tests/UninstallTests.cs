@@ -36,9 +36,12 @@ namespace PrideTix.Tests
             return output;
         }
 
+        static void Run(string root, params string[] answers) => Run(root, () => { }, answers);
+
         // Starts the uninstaller from its install folder and answers each dialog, once it is shown,
-        // with the given keys; asserts that the program then ends.
-        static void Run(string root, params string[] answers)
+        // with the given keys, calling lastShown before the last answer; asserts that the program
+        // then ends.
+        static void Run(string root, Action lastShown, params string[] answers)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(root, "install/PrideTix.exe")) { WorkingDirectory = Path.Combine(root, "work") };
             info.Environment["HOME"] = Path.Combine(root, "home");
@@ -46,7 +49,7 @@ namespace PrideTix.Tests
             info.Environment["PATH"] = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs")) + ":" + info.Environment["PATH"];
             using Process uninstaller = Process.Start(info);
             string dialog = "";
-            foreach (string keys in answers)
+            for (int n = 0; n < answers.Length; n++)
             {
                 string shown = "";
                 for (int i = 0; i < 150 && (shown == "" || shown == dialog); i++)
@@ -56,7 +59,9 @@ namespace PrideTix.Tests
                 }
                 Assert.NotEqual(dialog, shown);
                 dialog = shown;
-                Xdotool("key " + keys);
+                if (n == answers.Length - 1)
+                    lastShown();
+                Xdotool("key " + answers[n]);
             }
             Assert.True(uninstaller.WaitForExit(30000));
         }
@@ -86,14 +91,17 @@ namespace PrideTix.Tests
             Assert.True(Exists(root, "install/PrideTix.exe"));
         }
 
-        // The desktop shortcut and the registry key are already gone, which is no error.
+        // The desktop shortcut and the registry key are already gone, which is no error. The install
+        // folder outlasts the uninstaller, whose last dialog is read for longer than the script's wait.
         [Fact]
         public void YesSchedulesInstallFolderRemoval()
         {
             string root = Layout();
             File.Delete(Path.Combine(root, Desktop));
             Directory.Delete(Path.Combine(root, Key));
-            Run(root, "Return", "Return");
+            bool keptWhileShown = false;
+            Run(root, () => { Thread.Sleep(3000); keptWhileShown = Exists(root, "install"); }, "Return", "Return");
+            Assert.True(keptWhileShown);
             Assert.False(Exists(root, "work/IxriLor"));
             for (int i = 0; i < 50 && Exists(root, "install"); i++)
                 Thread.Sleep(200);
