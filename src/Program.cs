@@ -22,7 +22,7 @@ namespace PrideTix
             string installDirectory = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 
             DialogResult result = MessageBox.Show(
-                "ZALTEZA Power Slot will be removed from this computer.\n\nYour local save data will be kept unless you remove it manually.",
+                AppName + " will be removed from this computer.\n\nYour local save data will be kept unless you remove it manually.",
                 "PrideTix",
                 MessageBoxButtons.YesNo,
                 MessageBoxIcon.Warning
@@ -77,7 +77,7 @@ namespace PrideTix
                 Process.Start(cleanupInfo);
 
                 MessageBox.Show(
-                    "ZALTEZA Power Slot has been scheduled for removal.",
+                    AppName + " has been scheduled for removal.",
                     "PrideTix",
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Information
@@ -99,9 +99,9 @@ namespace PrideTix
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
             string programs = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
 
-            TryDelete(Path.Combine(desktop, "ZALTEZA Power Slot.lnk"));
-            TryDelete(Path.Combine(programs, Publisher, "ZALTEZA Power Slot.lnk"));
-            TryDelete(Path.Combine(programs, Publisher, "Uninstall ZALTEZA Power Slot.lnk"));
+            TryDelete(Path.Combine(desktop, AppName + ".lnk"));
+            TryDelete(Path.Combine(programs, Publisher, AppName + ".lnk"));
+            TryDelete(Path.Combine(programs, Publisher, "Uninstall " + AppName + ".lnk"));
 
             // The publisher folder is removed only when empty, so other entries in it are kept.
             string publisherStart = Path.Combine(programs, Publisher);
@@ -125,7 +125,7 @@ namespace PrideTix
             {
                 // Passing false makes a missing key a no-op instead of an exception.
                 Registry.CurrentUser.DeleteSubKeyTree(
-                    @"Software\Microsoft\Windows\CurrentVersion\Uninstall\ZALTEZA Power Slot",
+                    @"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + AppName,
                     false
                 );
             }
